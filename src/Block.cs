@@ -613,7 +613,7 @@ public class Block : MonoBehaviour {
 
 
 		//IF NOT ONE-DIRECTION CAR, THEN CHANGE ANIMATIONS WHENEVER PLAYER CHANGES DIRECTION
-		if (CarView.Orientype.NOT == cv.orientype) {
+		if (CarView.Orientype.None == cv.orientype) {
 			if (false == cv.IsPlayingAnims(cv.moveAnims)) {
 				cv.CrossFadeRandomAnim(cv.moveAnims);
 			}
