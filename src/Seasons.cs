@@ -24,7 +24,7 @@ public class Seasons : MonoBehaviour {
 
 	// Sets the season of the current group and gives every block a car of that season.
 	public static void SetSeason() {
-		CURRENT_SEASON_STRING = SEASONS[Mathf.Max(0, LevelManager.GetCurrentGroup() - 1) % SEASONS.Length];
+		CURRENT_SEASON_STRING = SEASONS[(LevelManager.GetCurrentGroup() - 1) % SEASONS.Length];
 		foreach (Block b in Grid.instance.blocks) {
 			if (null != b) {
 				Constructor.instance.SetCarViewSeason(b);

@@ -8,11 +8,11 @@ namespace QualatraLevelManager {
         const string LEVEL_KEY = "CurrentLevelInGroup";
 
         public static int GetCurrentGroup () {
-            return Mathf.Max (1, PlayerPrefs.GetInt (GROUP_KEY, 1));
+            return PlayerPrefs.GetInt (GROUP_KEY, 1);
         }
 
         public static int GetCurrentLevelInCurrentGroup () {
-            return Mathf.Clamp (PlayerPrefs.GetInt (LEVEL_KEY, 1), 1, LEVELS_IN_GROUP);
+            return PlayerPrefs.GetInt (LEVEL_KEY, 1);
         }
 
         public static int GetGlobalLevelNumber (int group, int level) {
