@@ -239,15 +239,19 @@ namespace UnityEngine
         public Vector2 position;
     }
 
-    /// <summary>The host sets the pointer for each frame with SetMouse; there are no touches.</summary>
+    /// <summary>The host sets the pointer for each frame with SetMouse, or the touches with SetTouches.</summary>
     public static class Input
     {
         static bool held, wanted, down, up;
         static Vector3 wantedPosition;
+        static Touch[] touches = new Touch[0];
 
         public static Vector3 mousePosition { get; private set; }
-        public static int touchCount { get { return 0; } }
-        public static Touch GetTouch(int index) { throw new ArgumentOutOfRangeException(nameof(index)); }
+        public static int touchCount { get { return touches.Length; } }
+        public static Touch GetTouch(int index) { return touches[index]; }
+
+        /// <summary>The touches of the frames to come, until set again; none leaves the mouse.</summary>
+        public static void SetTouches(params Touch[] value) { touches = value; }
 
         public static bool GetMouseButtonDown(int button) { return 0 == button && down; }
         public static bool GetMouseButtonUp(int button) { return 0 == button && up; }
