@@ -593,7 +593,7 @@ public class Block : MonoBehaviour {
 			if (null != cv) {
 				if (null != cv.hornSound && null != cv.hornSound.GetComponent<AudioSource>() && null != cv.hornSound.GetComponent<AudioSource>().clip) {
 					StopCoroutine("WaitHornSound");
-					StartCoroutine(WaitHornSound(cv.hornSound.GetComponent<AudioSource>().clip.length));
+					StartCoroutine("WaitHornSound", cv.hornSound.GetComponent<AudioSource>().clip.length);
 				}
 			}
 			
@@ -922,11 +922,11 @@ public class Block : MonoBehaviour {
 	}
 	
 	void CheckTouchInput () {
-		if (Input.GetTouch (0).phase.Equals(TouchPhase.Ended)) {
+		if (Input.GetTouch (0).phase.Equals(TouchPhase.Ended) || Input.GetTouch (0).phase.Equals(TouchPhase.Canceled)) {
 			//MODE
 			SetInputUp();
 		}
-		else if (Input.GetTouch(0).phase.Equals(TouchPhase.Moved)) {
+		else if (Input.GetTouch(0).phase.Equals(TouchPhase.Moved) || Input.GetTouch(0).phase.Equals(TouchPhase.Stationary)) {
 			SetInputDrag(Camera.main.ScreenToWorldPoint(Input.GetTouch(0).position));
 		}
 	}

@@ -326,7 +326,7 @@ namespace Qualatra
 			{
 				tmpAnimName = animsList[Random.Range(0, animsList.Count)];
 			}
-			while(tmpAnimName == currAnimName && animsList.Count > 2);
+			while(tmpAnimName == currAnimName && animsList.Count > 1);
 			
 			currAnimName = tmpAnimName;
 			return true;

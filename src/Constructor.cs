@@ -291,6 +291,11 @@ namespace Qualatra {
         /// frame.
         /// </summary>
         private void LateUpdate () {
+            // In play mode the level-completed screen hides the level label, so no entry is added.
+            if (!isEnabled && null != QualatraLevelCompleted.LevelCompleted.instance) {
+                return;
+            }
+
             TextGui.instance.cameras.Add (null);
             TextGui.instance.alignments.Add (TextAnchor.MiddleRight);
             TextGui.instance.fontSizes.Add ((int) (TextGui.instance.fontSize * 0.255f));

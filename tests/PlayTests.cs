@@ -51,6 +51,13 @@ namespace Tests
             Assert.Equal(Grid.STATE.Running, G.state);
             Scene.Wait(1);
             Assert.InRange(G.gameTimeDuration, 0.95f, 1.05f);
+            // A finger held still after a move leaves the car where it was dragged.
+            foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Moved, TouchPhase.Stationary, TouchPhase.Stationary, TouchPhase.Ended })
+            {
+                Input.SetTouches(new Touch { phase = phase, position = new Vector2(0.5f, TouchPhase.Began == phase ? -2 : -1) });
+                Host.Frame();
+            }
+            Assert.Equal(new[] { 21, 27 }, Ij(blocker));
         }
 
         [Fact]
