@@ -304,9 +304,7 @@ namespace Qualatra {
             if (isEnabled) {
                 TextGui.instance.labels.Add ("Level " + levelNumber.ToString ());
             } else {
-                if (null == QualatraLevelCompleted.LevelCompleted.instance) {
-                    TextGui.instance.labels.Add ("Level " + LevelManager.GetCurrentLevelInCurrentGroup ().ToString ());
-                }
+                TextGui.instance.labels.Add ("Level " + LevelManager.GetCurrentLevelInCurrentGroup ().ToString ());
             }
 
             TextGui.instance.positions.Add (new Vector2 (Grid.instance.levelNumber.position.x, Grid.instance.levelNumber.position.y));
