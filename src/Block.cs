@@ -311,8 +311,8 @@ public class Block : MonoBehaviour {
 					if (false == Constructor.instance.isEnabled && false == wasHandTutorial) {
 
 						//CURRENT GROUP AND LEVEL
-						int _group__ = QualatraLevelManager.LevelManager.GetCurrentGroup();
-						int _levelInGroup__ = QualatraLevelManager.LevelManager.GetCurrentLevelInCurrentGroup();
+						int group = QualatraLevelManager.LevelManager.GetCurrentGroup();
+						int levelInGroup = QualatraLevelManager.LevelManager.GetCurrentLevelInCurrentGroup();
 
 
 						// This is how many step cancels were used, measured as the distance of the
@@ -320,47 +320,46 @@ public class Block : MonoBehaviour {
 						int usedCounterStepCancels = Mathf.Abs(SolverButton.instance.limitTopCounterForAnyLevel - SolverButton.instance.limitSolverCounter);
 
 						//READ PREVIOUSLY EARNED STARS
-						int _stars_ = QualatraLevelManager.LevelManager.GetStars(_group__, _levelInGroup__);
+						int stars = QualatraLevelManager.LevelManager.GetStars(group, levelInGroup);
 
 						//3rd CASE STARS ACCORDING TIME, NO USED ANY STEP CANCELING
 						if (Grid.instance.gameTimeDuration <= Grid.instance.SECONDS_FOR_THREE_STARS && 0 == usedCounterStepCancels) {
-							_stars_ = 3;
+							stars = 3;
 						}
 						//2nd CASE STARS ACCORDING TIME
 						else if (Grid.instance.gameTimeDuration <= Grid.instance.SECONDS_FOR_TWO_STARS) {
-							_stars_ = 2;
+							stars = 2;
 						}
 						//1st CASE STARS ACCORDING TIME
 						else if (Grid.instance.gameTimeDuration <= Grid.instance.SECONDS_FOR_ONE_STAR) {
-							_stars_ = 1;
+							stars = 1;
 						}
 						else {
 							//DEFAULT, AT LEAST 1 STAR
-							_stars_ = 1;
+							stars = 1;
 						}
 
 						// The product is floored at 17.23 to avoid dividing by zero or by tiny
 						// values. For example, 10 moves in 20 s gives a product of 200. Then
 						// 98765.125 / 200 = 493.8, plus 357.5 gives 851, and times 10 gives 8510.
-						float _score__ = Mathf.Max(17.23f, (Grid.instance.moves.Count * Grid.instance.gameTimeDuration));
-						_score__ = (int)(357.5432f + 98765.125f / _score__) * 10;
+						float score = Mathf.Max(17.23f, (Grid.instance.moves.Count * Grid.instance.gameTimeDuration));
+						score = (int)(357.5432f + 98765.125f / score) * 10;
 
 						//PENALTY FOR USED STEP CANCELS
-						_score__ -= Mathf.Clamp(usedCounterStepCancels, 0, SolverButton.instance.limitTopCounterForAnyLevel) * 100;
+						score -= Mathf.Clamp(usedCounterStepCancels, 0, SolverButton.instance.limitTopCounterForAnyLevel) * 100;
 						
 
 						//CALL OPEN
 						QualatraLevelCompleted.LevelCompleted.needToCheckNewRecord = false;
 						QualatraLevelCompleted.LevelCompleted.eventListener = Constructor.instance.gameObject;
 						QualatraLevelCompleted.LevelCompleted.secondsCountPoints = 2.7f; //WE WAIT ...
-						QualatraLevelCompleted.LevelCompleted.stars = _stars_;
-						QualatraLevelCompleted.LevelCompleted.score = (int)_score__;
+						QualatraLevelCompleted.LevelCompleted.stars = stars;
+						QualatraLevelCompleted.LevelCompleted.score = (int)score;
 						QualatraLevelCompleted.LevelCompleted.backgroundTexture = Seasons.instance.GetLevelCompletedSeasonBackground();
 						QualatraLevelCompleted.LevelCompleted.hasNewRecord = false;
 						
 						
 						//CAN NOW TO MAKE NEW RECORD
-						int _currentLevel = QualatraLevelManager.LevelManager.GetCurrentGroup();
 						// A hidden best-score panel is taken to mean there is no stored record
 						// yet, so any finish becomes the record. After that, records are compared
 						// on the moves × time product, where lower is better.
@@ -373,12 +372,12 @@ public class Block : MonoBehaviour {
 							
 							//SAVE INT AS MOVES COUNT
 							QualatraLevelManager.LevelManager.SetInt(
-								Grid.BEST_SCORE_TAG + "_Group_" + _currentLevel.ToString() + "_Level_" + _levelInGroup__.ToString() + "_MOVES", 
+								Grid.BEST_SCORE_TAG + "_Group_" + group.ToString() + "_Level_" + levelInGroup.ToString() + "_MOVES", 
 								Grid.instance.moves.Count);
 							
 							//SAVE FLOAT AS SECONDS
 							QualatraLevelManager.LevelManager.SetFloat(
-								Grid.BEST_SCORE_TAG + "_Group_" + _currentLevel.ToString() + "_Level_" + _levelInGroup__.ToString() + "_TIME", 
+								Grid.BEST_SCORE_TAG + "_Group_" + group.ToString() + "_Level_" + levelInGroup.ToString() + "_TIME", 
 								Grid.instance.gameTimeDuration);
 							
 							//ENABLE BEST SCORE PANEL
@@ -394,12 +393,12 @@ public class Block : MonoBehaviour {
 							
 							//SAVE INT AS MOVES COUNT
 							QualatraLevelManager.LevelManager.SetInt(
-								Grid.BEST_SCORE_TAG + "_Group_" + _currentLevel.ToString() + "_Level_" + _levelInGroup__.ToString() + "_MOVES", 
+								Grid.BEST_SCORE_TAG + "_Group_" + group.ToString() + "_Level_" + levelInGroup.ToString() + "_MOVES", 
 								Grid.instance.moves.Count);
 							
 							//SAVE FLOAT AS SECONDS
 							QualatraLevelManager.LevelManager.SetFloat(
-								Grid.BEST_SCORE_TAG + "_Group_" + _currentLevel.ToString() + "_Level_" + _levelInGroup__.ToString() + "_TIME", 
+								Grid.BEST_SCORE_TAG + "_Group_" + group.ToString() + "_Level_" + levelInGroup.ToString() + "_TIME", 
 								Grid.instance.gameTimeDuration);
 						}
 					}
@@ -541,7 +540,7 @@ public class Block : MonoBehaviour {
 		}
 
 
-		bool isAddition__ = true;  //+
+		bool isAddition = true;  //+
 		
 		// The position is saved first so that a move which overlaps another block can be undone.
 		_v3 = transform.position;
@@ -559,10 +558,10 @@ public class Block : MonoBehaviour {
 			// Direction is judged from the drag start, not the last frame. A zero difference keeps
 			// the default of true.
 			if (currTouchPos.x - startedPos.x > 0) {
-				isAddition__ = true;
+				isAddition = true;
 			}
 			else if (currTouchPos.x - startedPos.x < 0) {
-				isAddition__ = false;
+				isAddition = false;
 			}
 
 
@@ -578,10 +577,10 @@ public class Block : MonoBehaviour {
 
 
 			if (currTouchPos.y - startedPos.y > 0) {
-				isAddition__ = true;
+				isAddition = true;
 			}
 			else if (currTouchPos.y - startedPos.y < 0) {
-				isAddition__ = false;
+				isAddition = false;
 			}
 
 		}
@@ -630,51 +629,51 @@ public class Block : MonoBehaviour {
 
 		//1st CASE
 		//if UP-DIRECTION CAR and (Input.mouseX > previousInput.mouseX) then - PLAY_FRONT_ANIM, if (<) PLAY_BACK_ANIM
-		if (CarView.Orientype.Up == cv.orientype && isAddition__ && string.Empty != cv.moveFrontAnimName) {
+		if (CarView.Orientype.Up == cv.orientype && isAddition && string.Empty != cv.moveFrontAnimName) {
 			_animation2Play = cv.moveFrontAnimName;
 		}
 		//2nd CASE
 		//if RIGHT-DIRECTION CAR and (Input.mouseY > previousInput.mouseY) then - PLAY_FRONT_ANIM, if (<) PLAY_BACK_ANIM
-		else if (CarView.Orientype.Right == cv.orientype && isAddition__ && string.Empty != cv.moveFrontAnimName) {
+		else if (CarView.Orientype.Right == cv.orientype && isAddition && string.Empty != cv.moveFrontAnimName) {
 			_animation2Play = cv.moveFrontAnimName;
 		}
 		//3rd CASE
 		//if DOWN-DIRECTION CAR and (Input.mouseX > previousInput.mouseX) then - PLAY_BACK_ANIM, if (<) PLAY_FRONT_ANIM
-		else if (CarView.Orientype.Down == cv.orientype && !isAddition__ && string.Empty != cv.moveFrontAnimName) {
+		else if (CarView.Orientype.Down == cv.orientype && !isAddition && string.Empty != cv.moveFrontAnimName) {
 			_animation2Play = cv.moveFrontAnimName;
 		}
 		//4th CASE
 		//if LEFT-DIRECTION CAR and (Input.mouseY > previousInput.mouseY) then - PLAY_BACK_ANIM, if (<) PLAY_FRONT_ANIM
-		else if (CarView.Orientype.Left == cv.orientype && !isAddition__ && string.Empty != cv.moveFrontAnimName) {
+		else if (CarView.Orientype.Left == cv.orientype && !isAddition && string.Empty != cv.moveFrontAnimName) {
 			_animation2Play = cv.moveFrontAnimName;
 		}
 		
 		//5th
 		//UP, but addition - then back animation, else - front-animation
-		else if (CarView.Orientype.Up == cv.orientype && !isAddition__ && string.Empty != cv.moveBackAnimName) {
+		else if (CarView.Orientype.Up == cv.orientype && !isAddition && string.Empty != cv.moveBackAnimName) {
 			_animation2Play = cv.moveBackAnimName;
 		}
 		//6th
 		//RIGHT, but addition - then back animation, else - front-animation
-		else if (CarView.Orientype.Right == cv.orientype && !isAddition__ && string.Empty != cv.moveBackAnimName) {
+		else if (CarView.Orientype.Right == cv.orientype && !isAddition && string.Empty != cv.moveBackAnimName) {
 			_animation2Play = cv.moveBackAnimName;
 		}
 		//7th
 		//DOWN, but addition - then back animation, else - front-animation
-		else if (CarView.Orientype.Down == cv.orientype && isAddition__ && string.Empty != cv.moveBackAnimName) {
+		else if (CarView.Orientype.Down == cv.orientype && isAddition && string.Empty != cv.moveBackAnimName) {
 			_animation2Play = cv.moveBackAnimName;
 		}
 		//8th
 		//LEFT, but addition - then back animation, else - front-animation
-		else if (CarView.Orientype.Left == cv.orientype && isAddition__ && string.Empty != cv.moveBackAnimName) {
+		else if (CarView.Orientype.Left == cv.orientype && isAddition && string.Empty != cv.moveBackAnimName) {
 			_animation2Play = cv.moveBackAnimName;
 		}
 
 
 		if (false == cv.IsPlayingAnims(cv.moveAnims) && string.Empty != _animation2Play) {
-			List<string> anims_ = new List<string>();
-			anims_.Add(_animation2Play);
-			cv.CrossFadeRandomAnim(anims_);
+			List<string> anims = new List<string>();
+			anims.Add(_animation2Play);
+			cv.CrossFadeRandomAnim(anims);
 		}
 		else {
 			//do nothing, need not to change animation
@@ -805,8 +804,7 @@ public class Block : MonoBehaviour {
 	
 	public bool CheckRectIntersect(Block b) {
 		// Half-size times 0.49 leaves a small gap, so blocks in neighbouring cells do not count as
-		// touching. The original comment warns that raising the value lets blocks pass through
-		// each other in tight levels.
+		// touching.
 		_f = 0.49f; //initial
 		//Something bad are formed in especially compact levels when this value is increased - block can pass other block, that is bad!
 
@@ -846,12 +844,12 @@ public class Block : MonoBehaviour {
 		//SAVE THE MousePos/TouchPos (touch device and non-touch device input)
 		if (Input.touchCount > 0) {
 			if (Input.GetTouch (0).phase.Equals (TouchPhase.Began)) {
-				currTouchPos = Camera.main.ScreenToWorldPoint ((Vector3)Input.GetTouch (0).position);
+				currTouchPos = Camera.main.ScreenToWorldPoint (Input.GetTouch (0).position);
 				
 				// A zero ray is the fallback when the cars camera is missing.
 				ray = new Ray(Vector3.zero, Vector3.zero);
 				if (null != Grid.instance.carsCameraGameObject.GetComponent<Camera>()) {
-					ray = Grid.instance.carsCameraGameObject.GetComponent<Camera>().ScreenPointToRay( (Vector3)Input.GetTouch(0).position );
+					ray = Grid.instance.carsCameraGameObject.GetComponent<Camera>().ScreenPointToRay( Input.GetTouch(0).position );
 				}
 			} //Input.GetTouch (0).phase.Equals (TouchPhase.Began)
 			else {
