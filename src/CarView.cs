@@ -13,7 +13,7 @@ namespace Qualatra
 		public const float CUSTOM_PERCENTS_LIMIT_LEFT = 0.55f;
 		public const float CUSTOM_PERCENTS_LIMIT_RIGHT = 0.88f;
 		public const float DEFAULT_PERCENTS_LIMIT_LEFT = 0.11f;	
-		public const float DEFUALT_PERCENTS_LIMIT_RIGHT = 0.22f;	
+		public const float DEFAULT_PERCENTS_LIMIT_RIGHT = 0.22f;	
 		
 		public enum Orientype {None, Up, Right, Down, Left}
 		
@@ -170,7 +170,7 @@ namespace Qualatra
 					else
 					{
 						_percentsLimitLeft = DEFAULT_PERCENTS_LIMIT_LEFT;
-						_percentsLimitRight = DEFUALT_PERCENTS_LIMIT_RIGHT;
+						_percentsLimitRight = DEFAULT_PERCENTS_LIMIT_RIGHT;
 					}
 					
 					_f = Random.Range(0f, 1f);
@@ -220,7 +220,7 @@ namespace Qualatra
 			{
 				this.GetComponent<AudioSource>().Stop();
 				this.GetComponent<AudioSource>().clip = Grid.instance.splashAudioClip;
-				this.GetComponent<AudioSource>().loop = !true;
+				this.GetComponent<AudioSource>().loop = false;
 				this.GetComponent<AudioSource>().Play();	
 			}
 		}
@@ -236,7 +236,7 @@ namespace Qualatra
 			{
 				this.GetComponent<AudioSource>().Stop();
 				this.GetComponent<AudioSource>().clip = Grid.instance.snowImpactAudioClip;
-				this.GetComponent<AudioSource>().loop = !true;
+				this.GetComponent<AudioSource>().loop = false;
 				this.GetComponent<AudioSource>().Play();			
 			}
 		}
