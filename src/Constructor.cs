@@ -97,7 +97,7 @@ namespace Qualatra {
             }
         }
 
-        private void RenderLineInput (UnityEngine.Vector3 v3) //aici e cheia render line
+        private void RenderLineInput (Vector3 v3) //aici e cheia render line
         {
             // The previous line is destroyed on every input frame and rebuilt from the current
             // indexes. Skipping this would leave one stale line per frame.
@@ -109,17 +109,17 @@ namespace Qualatra {
                 return;
             }
 
-            var lineIndexes = new UnityEngine.Vector3[indexes.Count];
+            var linePoints = new Vector3[indexes.Count];
 
             int i = 0;
 
             foreach (int ii in indexes) {
-                lineIndexes[i++] = Grid.instance.cells[ii];
+                linePoints[i++] = Grid.instance.cells[ii];
             }
 
             VectorLine.SetCamera (Camera.main, true);
 
-            vectorLine = new VectorLine ("LINE_CONSTRUCTOR_DRAW", lineIndexes, Grid.instance.lineMaterial, 5.5f, LineType.Continuous);
+            vectorLine = new VectorLine ("LINE_CONSTRUCTOR_DRAW", linePoints, Grid.instance.lineMaterial, 5.5f, LineType.Continuous);
 
             GameObject goVecCam = GameObject.Find ("VectorCam");
             if (null != goVecCam) {
@@ -142,14 +142,14 @@ namespace Qualatra {
             if (Input.GetMouseButtonDown (0)) {
                 touchMode = TOUCH_MODE.OnDown;
                 indexes.Clear ();
-                NearestCell (Camera.main.ScreenToWorldPoint (UnityEngine.Input.mousePosition));
+                NearestCell (Camera.main.ScreenToWorldPoint (Input.mousePosition));
             } else if (Input.GetMouseButtonUp (0)) {
                 touchMode = TOUCH_MODE.OnUp;
-                NearestCell (Camera.main.ScreenToWorldPoint (UnityEngine.Input.mousePosition));
+                NearestCell (Camera.main.ScreenToWorldPoint (Input.mousePosition));
                 CreateBlockFromLineIndexes ();
             } else if (Input.GetMouseButton (0)) {
                 touchMode = TOUCH_MODE.OnDrag;
-                NearestCell (Camera.main.ScreenToWorldPoint (UnityEngine.Input.mousePosition));
+                NearestCell (Camera.main.ScreenToWorldPoint (Input.mousePosition));
             }
         }
 
@@ -157,14 +157,14 @@ namespace Qualatra {
             if (Input.GetTouch (0).phase.Equals (TouchPhase.Began)) {
                 touchMode = TOUCH_MODE.OnDown;
                 indexes.Clear ();
-                NearestCell (Camera.main.ScreenToWorldPoint (UnityEngine.Input.GetTouch (0).position));
+                NearestCell (Camera.main.ScreenToWorldPoint (Input.GetTouch (0).position));
             } else if (Input.GetTouch (0).phase.Equals (TouchPhase.Ended)) {
                 touchMode = TOUCH_MODE.OnUp;
-                NearestCell (Camera.main.ScreenToWorldPoint (UnityEngine.Input.GetTouch (0).position));
+                NearestCell (Camera.main.ScreenToWorldPoint (Input.GetTouch (0).position));
                 CreateBlockFromLineIndexes ();
             } else if (Input.GetTouch (0).phase.Equals (TouchPhase.Moved)) {
                 touchMode = TOUCH_MODE.OnDrag;
-                NearestCell (Camera.main.ScreenToWorldPoint (UnityEngine.Input.GetTouch (0).position));
+                NearestCell (Camera.main.ScreenToWorldPoint (Input.GetTouch (0).position));
             }
         }
 
@@ -678,16 +678,16 @@ namespace Qualatra {
                 SetBestScorePanelStatus ();
 
 
-                int curentSector = 0; //0,1,2,3
+                int currentSector = 0; //0,1,2,3
                 if (null != Grid.instance && null != Grid.instance.carsCameraGameObject && null != Grid.instance.blocksCameraGameObject) {
                     // Levels cycle through four camera sectors. Level 1 gives 0, level 6 gives
                     // (6-1)%4 = 1, level 8 gives 3.
-                    curentSector = (levelNumber - 1) % 4;
+                    currentSector = (levelNumber - 1) % 4;
 
                     var eulerAngles = new Vector3 (330, 0, 0);
                     var position = Grid.instance.carsCameraGameObject.transform.position;
                     float planeEuler = 0;
-                    switch (curentSector) {
+                    switch (currentSector) {
                         case 0:
                             eulerAngles = new Vector3 (330, 0, 0);
                             planeEuler = 0;
@@ -736,7 +736,7 @@ namespace Qualatra {
                     Animation myAnim = Grid.instance.carsCameraGameObject.GetComponent<Animation> ();
                     // Clip name is built from the sector and from the main block's start index
                     // minus 11. Sector 1 with start index 12 plays "CameraCarsAnimation_1_1".
-                    myAnim.CrossFade ("CameraCarsAnimation_" + curentSector + "_" + (levelDataInList.mainBlock.startIndex - 11), 0.1f);
+                    myAnim.CrossFade ("CameraCarsAnimation_" + currentSector + "_" + (levelDataInList.mainBlock.startIndex - 11), 0.1f);
                 }
 
                 return true;
@@ -850,7 +850,7 @@ namespace Qualatra {
             }
         }
 
-        private Block _InstantiateNewObject (bool main, bool horizontal, int count, int ijk) {
+        private Block _InstantiateNewObject (bool main, bool horizontal, int count, int startIndex) {
             Block newObject;
 
             if (main) {
@@ -875,7 +875,7 @@ namespace Qualatra {
                 // With a negative start index, ij is a 1-based row. The block is tried at each
                 // column from the left until it overlaps nothing. If every column overlaps, it
                 // stays at the last one tried.
-                if (ijk < 0) {
+                if (startIndex < 0) {
                     ij = Mathf.Clamp (ij, 1, Grid.instance.rows);
 
                     for (int i = 0; i < Grid.instance.cols; i++) {
@@ -888,7 +888,7 @@ namespace Qualatra {
                 } else {
                     // x puts the block's left edge on the start cell's left edge. With cell width
                     // 1 and 3 cells, the centre sits 1 to the right of the start cell's centre.
-                    newObject.transform.position = new Vector3 (Grid.instance.cells[ijk].x - Grid.instance.cellWidth * 0.5f + newObject.transform.localScale.x * 0.5f, Grid.instance.cells[ijk].y, newObject.transform.position.z);
+                    newObject.transform.position = new Vector3 (Grid.instance.cells[startIndex].x - Grid.instance.cellWidth * 0.5f + newObject.transform.localScale.x * 0.5f, Grid.instance.cells[startIndex].y, newObject.transform.position.z);
                 }
             } else {
                 newObject.transform.localScale = new Vector3 (Grid.instance.cellWidth * 0.95f, Grid.instance.cellHeight * count, transform.localScale.z);
@@ -896,7 +896,7 @@ namespace Qualatra {
                 newObject.scaleHeight = newObject.transform.localScale.y;
 
                 // Vertical version: ij is a 1-based column and rows are tried from the top.
-                if (ijk < 0) {
+                if (startIndex < 0) {
                     ij = Mathf.Clamp (ij, 1, Grid.instance.cols);
 
                     for (int i = 0; i < Grid.instance.rows; i++) {
@@ -909,7 +909,7 @@ namespace Qualatra {
 
                 } else {
                     // y puts the block's top edge on the start cell's top edge.
-                    newObject.transform.position = new Vector3 (Grid.instance.cells[ijk].x, Grid.instance.cells[ijk].y + Grid.instance.cellHeight * 0.5f - newObject.transform.localScale.y * 0.5f, newObject.transform.position.z);
+                    newObject.transform.position = new Vector3 (Grid.instance.cells[startIndex].x, Grid.instance.cells[startIndex].y + Grid.instance.cellHeight * 0.5f - newObject.transform.localScale.y * 0.5f, newObject.transform.position.z);
                 }
 
             }
@@ -928,8 +928,8 @@ namespace Qualatra {
             return newObject;
         }
 
-        public Block CreateNewObject (bool main, bool horizontal, int count, int ijk) {
-            Block newObject = _InstantiateNewObject (main, horizontal, count, ijk);
+        public Block CreateNewObject (bool main, bool horizontal, int count, int startIndex) {
+            Block newObject = _InstantiateNewObject (main, horizontal, count, startIndex);
             SetCarViewSeason (newObject);
             return newObject;
         }
