@@ -11,7 +11,7 @@ namespace Tests
     public class EditorTests : GameTest
     {
         [Fact]
-        public void Job08_DrawingALineCreatesABlockWithItsCar()
+        public void DrawingALineCreatesABlockWithItsCar()
         {
             Scene.Build(true);
             Drag(-1.5f, -1.5f, 0.5f, -1.5f);
@@ -35,7 +35,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job09_DeleteLastTouchedBlockAndDeleteAllBlocks()
+        public void DeleteLastTouchedBlockAndDeleteAllBlocks()
         {
             Scene.Build(true);
             Click("DELETE LAST TOUCHED BLOCK");
@@ -54,7 +54,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job10_LevelNumberFieldLoadPrevAndNext()
+        public void LevelNumberFieldLoadPrevAndNext()
         {
             Scene.Build(true);
             Scene.Run("type 3");
@@ -72,7 +72,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job11_GenerateAndShuffleMakeLegalBoards()
+        public void GenerateAndShuffleMakeLegalBoards()
         {
             Scene.Build(true);
             UnityEngine.Random.InitState(7);
@@ -106,7 +106,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job12_SaveLevelAndDeleteLevel()
+        public void SaveLevelAndDeleteLevel()
         {
             Scene.Build(true);
             Drag(-1.5f, -1.5f, 0.5f, -1.5f);
@@ -126,7 +126,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job13_SolverTargetsSaveClearAndCount()
+        public void SolverTargetsSaveClearAndCount()
         {
             Scene.Build(true);
             Assert.Contains("Count Solver Targets: 0", GUI.drawn);

@@ -12,7 +12,7 @@ namespace Tests
     public class PlayTests : GameTest
     {
         [Fact]
-        public void Job01_StartLoadsTheCurrentLevelWithSeasonMusicAndRecord()
+        public void StartLoadsTheCurrentLevelWithSeasonMusicAndRecord()
         {
             SetPrefs("CurrentGroup", 2, "CurrentLevelInGroup", 1,
                 "BEST_SCORE_Group_2_Level_1_MOVES", 4, "BEST_SCORE_Group_2_Level_1_TIME", 9.5f);
@@ -31,7 +31,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job02_DragSlidesACarOnItsAxisAndReleaseRecordsAMove()
+        public void DragSlidesACarOnItsAxisAndReleaseRecordsAMove()
         {
             Scene.Build(false);
             Block blocker = At(9);
@@ -61,7 +61,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job03_SolvingFinishesAndOpensTheCompletedScreen()
+        public void SolvingFinishesAndOpensTheCompletedScreen()
         {
             Scene.Build(false);
             Animation rider = Car(G.blocks[0]).baby.GetComponent<Animation>();
@@ -86,7 +86,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job04_NextLevelFromTheCompletedScreenLoadsTheNextLevel()
+        public void NextLevelFromTheCompletedScreenLoadsTheNextLevel()
         {
             Scene.Build(false);
             Solve();
@@ -102,7 +102,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job05_CarsFollowAnimateToggleTheirPlanesAndGoWithTheirBlock()
+        public void CarsFollowAnimateToggleTheirPlanesAndGoWithTheirBlock()
         {
             Scene.Build(true);
             Block blocker = At(9);
@@ -139,7 +139,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job06_PrefsSwitchSoundsAndMusicAndQuitKeepsTheRecord()
+        public void PrefsSwitchSoundsAndMusicAndQuitKeepsTheRecord()
         {
             SetPrefs("SoundsActive", 0, "MusicActive", 0);
             Scene.Build(false);
@@ -159,7 +159,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job07_AnimationEventsAndRandomAudioClip()
+        public void AnimationEventsAndRandomAudioClip()
         {
             Scene.Build(false);
             CarView car = Car(At(9));
@@ -183,7 +183,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job14_BackButtonShowsTheEntryPageAfterADelay()
+        public void BackButtonShowsTheEntryPageAfterADelay()
         {
             Scene.Build(false);
             ButtonsTouchCheck buttons = ButtonsTouchCheck.instance;
